@@ -93,8 +93,7 @@ public class Utils {
     }
 
     /// <summary>
-    /// Same as CriaCSV, but returns one string per row and always drops one more trailing column
-    /// than ind. With ind=0 and 5 columns, 4 are written.
+    /// Same as CriaCSV, but returns one string per row. The last ind columns are dropped.
     /// </summary>
     static public List<String> CriaCVS2(DataTable dt, int ind = 0)
     {
@@ -108,7 +107,7 @@ public class Utils {
         {
             var obj = new ArrayList();
             var tt = dr.ItemArray;
-            for (int i = 0; i < tt.Length - (1+ind); i++)
+            for (int i = 0; i < tt.Length - ind; i++)
             {
                 if (tt[i].GetType().Name == "DateTime")
                 {
