@@ -48,6 +48,10 @@ public class Utils {
       // it is not specified which. The description returned may belong to any of them.
       FieldInfo fi = value.GetType().GetField(value.ToString());
 
+      // A value that no member has, such as TipoFaltas 0, has no field: it falls back to ToString.
+      if (fi == null)
+        return value.ToString();
+
       DescriptionAttribute[] attributes = (DescriptionAttribute[]) fi.GetCustomAttributes(typeof (DescriptionAttribute),false);
 
       if (attributes != null && attributes.Length > 0)

@@ -40,6 +40,15 @@ namespace selneLor.Testes
         }
 
         [Fact]
+        public void FaltasRegular_DescreveOTipoEUmaFaltaSemTipoComo0()
+        {
+            Iguais(new[] {
+                    L("REG_1", 1, 2023, "REG_1", "Português", "2023-10-10", "08:15", 1, "Injustificada", ""),
+                    L("REG_2", 2, 2023, "REG_1", "Português", "2023-11-11", "10:00", "", "0", "") },
+                new FaltasRegular().GetCSV(2023));
+        }
+
+        [Fact]
         public void AssiduidadeRelativaRegular_ContaOsSumariosNoPeriodoDasDatasDoAno()
         {
             Iguais(new[] { 1, 2 }.SelectMany(aluno => new[] {
