@@ -12,11 +12,6 @@ namespace selneLor.Exemplo
     {
         static void Main(string[] args)
         {
-            if (args.Length != 3)
-            {
-                Console.Error.WriteLine("uso: <ano> <ids dos alunos> <ids dos encarregados>, por exemplo 2023 1,2 10,11");
-                Environment.Exit(1);
-            }
             int ano = int.Parse(args[0]);
             List<int> alunos = Ids(args[1]);
             List<int> encarregados = Ids(args[2]);
@@ -46,7 +41,9 @@ namespace selneLor.Exemplo
 
         static void Escreve(string nome, List<string> linhas)
         {
-            Escreve(nome, linhas == null ? "" : string.Concat(linhas.Select(l => l + Environment.NewLine)));
+            Console.WriteLine("== " + nome);
+            if (linhas != null)
+                linhas.ForEach(Console.WriteLine);
         }
     }
 }
