@@ -65,7 +65,7 @@ public class Utils {
 
 
     /// <summary>
-    /// Quotes every cell and writes dates as yyyy-MM-dd. The last ind columns are dropped. Database
+    /// Quotes every cell, doubling any quote in it, and writes dates as yyyy-MM-dd. The last ind columns are dropped. Database
     /// nulls become "" because DBNull.ToString() is empty. The table is disposed here, so callers
     /// must not use it afterwards.
     /// </summary>
@@ -86,7 +86,7 @@ public class Utils {
             if (tt[i].GetType().Name == "DateTime") { 
                 obj.Add('"' + ((DateTime)tt[i]).ToString("yyyy-MM-dd") + '"');
             } else {
-                obj.Add('"' + tt[i].ToString() + '"');
+                obj.Add('"' + tt[i].ToString().Replace("\"", "\"\"") + '"');
             }
         }
         if (obj.Count > 0 ) 
@@ -117,7 +117,7 @@ public class Utils {
                 {
                     obj.Add('"' + ((DateTime)tt[i]).ToString("yyyy-MM-dd") + '"');
                 } else {
-                    obj.Add('"' + tt[i].ToString() + '"');
+                    obj.Add('"' + tt[i].ToString().Replace("\"", "\"\"") + '"');
                 }
             }
             if (obj.Count > 0)

@@ -56,7 +56,7 @@ namespace selneLor.Testes
         }
 
         [Fact]
-        public void CriaCSV_CortaColunasFinaisEscreveDatasSoComODia()
+        public void CriaCSV_CortaColunasFinaisEscreveDatasSoComODiaEDobraAsAspas()
         {
             DataTable Tabela(bool comLinha)
             {
@@ -65,12 +65,14 @@ namespace selneLor.Testes
                 dt.Columns.Add("d", typeof(DateTime));
                 dt.Columns.Add("c", typeof(string));
                 if (comLinha)
-                    dt.Rows.Add(1, new DateTime(2024, 2, 3, 10, 30, 0), "x");
+                    dt.Rows.Add(1, new DateTime(2024, 2, 3, 10, 30, 0), "diz \"sim\"");
                 return dt;
             }
 
             Assert.Equal(L(1, "2024-02-03") + Environment.NewLine, Utils.CriaCSV(Tabela(true), 1));
             Assert.Equal(new[] { L(1, "2024-02-03") }, Utils.CriaCVS2(Tabela(true), 1));
+            Assert.Equal(L(1, "2024-02-03", "diz \"\"sim\"\"") + Environment.NewLine, Utils.CriaCSV(Tabela(true)));
+            Assert.Equal(new[] { L(1, "2024-02-03", "diz \"\"sim\"\"") }, Utils.CriaCVS2(Tabela(true)));
             Assert.Equal("", Utils.CriaCSV(Tabela(false)));
             Assert.Null(Utils.CriaCVS2(Tabela(false)));
         }
