@@ -65,9 +65,10 @@ public class Utils {
 
 
     /// <summary>
-    /// Quotes every cell, doubling any quote in it, and writes dates as yyyy-MM-dd. The last ind columns are dropped. Database
+    /// Quotes every cell and writes dates as yyyy-MM-dd. The last ind columns are dropped. Database
     /// nulls become "" because DBNull.ToString() is empty. The table is disposed here, so callers
     /// must not use it afterwards.
+    /// A quote inside a cell is doubled.
     /// </summary>
     static public String CriaCSV(DataTable dt, int ind=0) {
       
