@@ -186,7 +186,7 @@ public class Utils {
     /// </summary>
     public static String DaDataParaFicheiro() {
       DateTime dt = DateTime.Now;
-      return dt.Year + xx(dt.Month) + xx(dt.Day) + xx(dt.Hour) + xx(dt.Minute) + xx(dt.Second);
+      return dt.Year + DoisDigitos(dt.Month) + DoisDigitos(dt.Day) + DoisDigitos(dt.Hour) + DoisDigitos(dt.Minute) + DoisDigitos(dt.Second);
     } 
 
     public static Situacao CalculaSituacao( string situacaoMatricula, int nivel)
@@ -215,7 +215,7 @@ public class Utils {
     /// <summary>
     /// Pads to two digits, e.g. 7 becomes "07".
     /// </summary>
-    static string xx(int num) {
+    static string DoisDigitos(int num) {
         if (num < 10) return "0" + num.ToString();
         return num.ToString();
     }
