@@ -80,18 +80,18 @@ public class Utils {
           return sb.ToString();
       
       foreach (DataRow dr in dt.Rows) {
-        var obj = new ArrayList();
-        var tt = dr.ItemArray;
-        for (int i=0;i<tt.Length-ind;i++)
+        var campos = new ArrayList();
+        var valores = dr.ItemArray;
+        for (int i=0;i<valores.Length-ind;i++)
         {
-            if (tt[i].GetType().Name == "DateTime") { 
-                obj.Add('"' + ((DateTime)tt[i]).ToString("yyyy-MM-dd") + '"');
+            if (valores[i].GetType().Name == "DateTime") { 
+                campos.Add('"' + ((DateTime)valores[i]).ToString("yyyy-MM-dd") + '"');
             } else {
-                obj.Add('"' + tt[i].ToString().Replace("\"", "\"\"") + '"');
+                campos.Add('"' + valores[i].ToString().Replace("\"", "\"\"") + '"');
             }
         }
-        if (obj.Count > 0 ) 
-            sb.AppendLine(string.Join(",",obj.ToArray()));
+        if (campos.Count > 0 ) 
+            sb.AppendLine(string.Join(",",campos.ToArray()));
       }
       dt.Dispose();
       return sb.ToString();
@@ -102,7 +102,7 @@ public class Utils {
     /// </summary>
     static public List<String> CriaCVS2(DataTable dt, int ind = 0)
     {
-        List<String> arr = new List<string>();
+        List<String> linhas = new List<string>();
 
         // No rows returns null rather than an empty list, so callers must check for null.
         if (dt.Rows.Count == 0)
@@ -110,24 +110,24 @@ public class Utils {
 
         foreach (DataRow dr in dt.Rows)
         {
-            var obj = new ArrayList();
-            var tt = dr.ItemArray;
-            for (int i = 0; i < tt.Length - ind; i++)
+            var campos = new ArrayList();
+            var valores = dr.ItemArray;
+            for (int i = 0; i < valores.Length - ind; i++)
             {
-                if (tt[i].GetType().Name == "DateTime")
+                if (valores[i].GetType().Name == "DateTime")
                 {
-                    obj.Add('"' + ((DateTime)tt[i]).ToString("yyyy-MM-dd") + '"');
+                    campos.Add('"' + ((DateTime)valores[i]).ToString("yyyy-MM-dd") + '"');
                 } else {
-                    obj.Add('"' + tt[i].ToString().Replace("\"", "\"\"") + '"');
+                    campos.Add('"' + valores[i].ToString().Replace("\"", "\"\"") + '"');
                 }
             }
-            if (obj.Count > 0)
-                arr.Add(string.Join(",", obj.ToArray()));
+            if (campos.Count > 0)
+                linhas.Add(string.Join(",", campos.ToArray()));
         }
         // Disposes the caller's table.
         dt.Dispose();
 
-        return arr;
+        return linhas;
     }
 
     public static String BuildIn(IEnumerable<int> lst)
