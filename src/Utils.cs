@@ -195,7 +195,7 @@ public class Utils {
       // Transita". The result depends on the current culture. Words that are entirely upper case
       // are left unchanged by ToTitleCase, so they will not match.
       TextInfo textInfo = CultureInfo.CurrentCulture.TextInfo;
-      string SituacaoMatricula = textInfo.ToTitleCase(situacaoMatricula);
+      string situacaoCapitalizada = textInfo.ToTitleCase(situacaoMatricula);
       
       // Levels 8, 10 and 13 end a cycle and give Aprovado/Não Aprovado. Level 16 gives
       // Concluiu/Não Concluiu. All others give Transita/Não Transita.
@@ -203,12 +203,12 @@ public class Utils {
         case 13: 
         case 10:
         case 8:
-            return Utils.CalculaSituacaoFinalCiclo(SituacaoMatricula);
+            return Utils.CalculaSituacaoFinalCiclo(situacaoCapitalizada);
         default:
             if (nivel == 16)  // o 12 ano e tratado de forma diferente
-                return Utils.CalculaSituacaoFinal12Ano(SituacaoMatricula);
+                return Utils.CalculaSituacaoFinal12Ano(situacaoCapitalizada);
             else
-                return Utils.CalculaSituacaoFinalRestantes(SituacaoMatricula);
+                return Utils.CalculaSituacaoFinalRestantes(situacaoCapitalizada);
       }
     }
 
