@@ -35,9 +35,7 @@ namespace selneLor
 				// A code that doesn't parse leaves 0 and is described as TipoFaltas value 0.
 				int.TryParse(row["COD_TIPO_FALTA"].ToString(), out tpIndex);
 
-				string desc = Utils.GetEnumDescription((TipoFaltas)tpIndex);
-
-				row["NOME_TIPO_FALTA"] = desc;
+				row["NOME_TIPO_FALTA"] = Utils.GetEnumDescription((TipoFaltas)tpIndex);
 
 				int numTempo = 0;
 				int.TryParse(row["HORA_FALTA"].ToString(), out numTempo);
@@ -124,9 +122,7 @@ where AnoLectivo = {1} ", dbt, ano);
 				int tpIndex = 0;
 				int.TryParse(row["COD_TIPO_FALTA"].ToString(), out tpIndex);
 
-				string desc = Utils.GetEnumDescription((TipoFaltas)tpIndex);
-
-				row["NOME_TIPO_FALTA"] = desc;
+				row["NOME_TIPO_FALTA"] = Utils.GetEnumDescription((TipoFaltas)tpIndex);
 			}
 
 			#endregion
